@@ -15,7 +15,7 @@ namespace CYVETO.Wcf
     {
         public static BasicHttpBinding GetBasicHttpBinding(Protokol protokol, cAgentSettings settings)
         {
-            var binding = new BasicHttpBinding((protokol == Protokol.HTTP) ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.Transport)
+            var binding = new BasicHttpBinding((protokol == Protokol.http) ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.Transport)
             {
                 CloseTimeout = new TimeSpan(10, 0, 0),
                 OpenTimeout = new TimeSpan(10, 0, 0),
