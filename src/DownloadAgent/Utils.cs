@@ -237,9 +237,8 @@ namespace CYVETO.DownloadAgent
         }
 
         /// <summary>
-        /// Returns an embedded RTF tip for the exception, or null for a null exception, for an
-        /// unmatched type, and for the DirectoryNotFound and FileNotFound causes, which have no
-        /// case in the switch.
+        /// Returns an embedded RTF tip for the exception, or null for a null exception and for an
+        /// unmatched type.
         /// </summary>
         public static Stream GetTipMessageRTFStream(Exception e)
         {
@@ -252,12 +251,12 @@ namespace CYVETO.DownloadAgent
                 
 
                 // The checks run in sequence and the last match wins, so derived types must come
-                // after their bases: FileNotFoundException after IOException, and
-                // ClientExeFileNotFoundException after FileNotFoundException.
-                if (e is DirectoryNotFoundException) duvod = priciny.tipNaServeruNeniAdresar;
+                // after their bases: DirectoryNotFoundException and FileNotFoundException after
+                // IOException, and ClientExeFileNotFoundException after FileNotFoundException.
                 if (e is System.Net.Sockets.SocketException) duvod = priciny.tipNeniSpustenaAplikace;
                 if (e is System.Runtime.Remoting.RemotingException) duvod = priciny.tipNeniSdilenObjekt;
                 if (e is IOException) duvod = priciny.tipSouborJeZamcen;
+                if (e is DirectoryNotFoundException) duvod = priciny.tipNaServeruNeniAdresar;
                 if (e is FileNotFoundException) duvod = priciny.tipNaServeruNeniAdresar;
                 if (e is ClientExeFileNotFoundException) duvod = priciny.tipClientExeNenalezen;
                 if (e is UnauthorizedAccessException) duvod = priciny.zakazanyPristupDoCilovehoAdresare;
@@ -269,6 +268,7 @@ namespace CYVETO.DownloadAgent
                     case priciny.tipNeniSpustenaAplikace: res = ass.GetManifestResourceStream("CYVETO.DownloadAgent.tipNeniSpustenaAplikace.rtf"); break;
                     case priciny.zakazanyPristupDoCilovehoAdresare: res = ass.GetManifestResourceStream("CYVETO.DownloadAgent.tipZakazanyPristupDoCilovehoAdresare.rtf"); break;
                     case priciny.tipClientExeNenalezen: res = ass.GetManifestResourceStream("CYVETO.DownloadAgent.tipClientExeNenalezen.rtf"); break;
+                    case priciny.tipNaServeruNeniAdresar: res = ass.GetManifestResourceStream("CYVETO.DownloadAgent.tipNaServeruNeniAdresar.rtf"); break;
                     default: break;
                 }
             }

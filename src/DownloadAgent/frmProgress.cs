@@ -110,12 +110,24 @@ namespace CYVETO.DownloadAgent
 
         public void LoginOrShowProxyAuthenticationWindow(string userName, string password)
         {
-            throw new NotImplementedException();
+            // ulozene jmeno a heslo se nejdrive zkusi bez dotazu
+            if (userName != null && password != null && NetKredence.PripojSeNaProxy(userName, password, false))
+            {
+                return;
+            }
+
+            naVlaknuOkna(() =>
+            {
+                using (frmProxyPrihlaseni okno = new frmProxyPrihlaseni(userName))
+                {
+                    okno.ShowDialog(this);
+                }
+            });
         }
 
         public bool ShowSettingsWindowWinForms(cAgentSettings settings, Exception e)
         {
-            throw new NotImplementedException();
+            return naVlaknuOkna(() => frmNastaveni.Zobraz(this, settings, e));
         }
 
         #endregion
