@@ -67,19 +67,19 @@ namespace CYVETO.DownloadAgent
         }
 
         /// <summary>
-        /// Only the first call builds the cache, so specialFolder and verze from later calls are
-        /// ignored until a watched change clears it; every caller then gets the same table
-        /// instance.
+        /// Only the default list (empty specialFolder) is cached, until a watched change clears it,
+        /// and its callers share that table instance; the Framework and Crystal lists are built on
+        /// each call.
         /// </summary>
         public DataTable VratSeznamPotrebnychSouboru(string specialFolder, string verze)
         {
-            if (dtSeznamPotrebnychSouboru == null)
+            if (dtSeznamPotrebnychSouboru == null || specialFolder.Length > 0)
             {
                 lock (dtSeznamPotrebnychSouboru_locker)
                 {
                     // Checked again inside the lock so two threads that both saw null do not both
                     // build the list.
-                    if (dtSeznamPotrebnychSouboru == null)
+                    if (dtSeznamPotrebnychSouboru == null || specialFolder.Length > 0)
                     {
                         string vzorovyFramework = "";
                         string vzorovyKrystal = "";
@@ -272,6 +272,10 @@ namespace CYVETO.DownloadAgent
                             table.Rows.Add(fileRow);
                         }
 
+                        if (specialFolder.Length > 0)
+                        {
+                            return table;
+                        }
                         dtSeznamPotrebnychSouboru = table;
                     }
                 }
