@@ -191,7 +191,7 @@ namespace CYVETO.DownloadAgent
                     parZWebu = ss.Substring(ss.ToLower().IndexOf("parzwebu"));
                     parZWebu = parZWebu.Replace("parzwebu=", "parzwebu:");
 
-                    if (parZWebu.IndexOf("xmlNastaveni:") > -1) {
+                    if (parZWebu.IndexOf("xmlNastaveni=") > -1) {
                         parZWebu = parZWebu.Substring(0, parZWebu.IndexOf("xmlNastaveni="));
                     }
                 }
