@@ -47,7 +47,10 @@ namespace CYVETO.DownloadAgent.Tests
         [Fact]
         public void JeToChyba407_PoznaPozadavekNaPrihlaseniKProxy()
         {
-            Assert.True(NetKredence.JeToChyba407(odpovedServeru(407)));
+            WebException chyba407 = odpovedServeru(407);
+            Assert.True(NetKredence.JeToChyba407(chyba407));
+            // chyba proxy muze prijit i jako vnitrni vyjimka
+            Assert.True(NetKredence.JeToChyba407(new System.Runtime.Remoting.RemotingException("chyba kanalu", chyba407)));
             Assert.False(NetKredence.JeToChyba407(odpovedServeru(404)));
         }
     }
