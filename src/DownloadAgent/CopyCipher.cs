@@ -34,7 +34,7 @@ namespace CYVETO.DownloadAgent
             
             
             MemoryStream memStream = new MemoryStream();
-            byte[] input = asce.GetBytes(data);
+            byte[] input = Encoding.UTF8.GetBytes(data);
             
 			TripleDES alg = new TripleDESCryptoServiceProvider();
 		    alg.KeySize = this.keySize;

@@ -51,6 +51,7 @@ namespace CYVETO.DownloadAgent.Tests
 
             Assert.NotEqual("domena\\uzivatel<<<<>>>>heslo", zasifrovano);
             Assert.Equal("domena\\uzivatel<<<<>>>>heslo", new CopyCipher("proxy").Decrypt(zasifrovano));
+            Assert.Equal("domena\\uživatel<<<<>>>>žluťoučký kůň", sifra.Decrypt(sifra.Encrypt("domena\\uživatel<<<<>>>>žluťoučký kůň")));
         }
 
         [Fact]
