@@ -135,10 +135,21 @@ namespace CYVETO.DownloadAgent
                 return showMessageBox.Invoke();
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public static BitmapSource GetBitmapSourceFromBitmap(System.Drawing.Bitmap b)
         {
-            // GetHbitmap creates a GDI bitmap handle that this method does not release.
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(b.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
+            // GetHbitmap creates a GDI bitmap handle, released once the BitmapSource holds a copy.
+            IntPtr hBitmap = b.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         public static BitmapImage GetIconForWPFWindow()
@@ -690,8 +701,8 @@ namespace CYVETO.DownloadAgent
             System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(commandline, args);
             string oldCD = Environment.CurrentDirectory;
             // The working directory is changed only around Start so the child process inherits the
-            // exe's folder; it is restored right after. Other threads see the change during that
-            // time.
+            // exe's folder; it is restored right after, also when Start throws. Other threads see
+            // the change during that time.
             Environment.CurrentDirectory = Path.GetDirectoryName(commandline);
 
             startInfo.UseShellExecute = false;
@@ -701,15 +712,22 @@ namespace CYVETO.DownloadAgent
             startInfo.CreateNoWindow = true;
             System.Diagnostics.Process oProcess = new System.Diagnostics.Process();
             oProcess.StartInfo = startInfo;
-            oProcess.Start();
-            Environment.CurrentDirectory = oldCD;
+            try
+            {
+                oProcess.Start();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = oldCD;
+            }
             if (Visible != 0)
             {
-                // The output is read only after the process exits; a child that fills the
-                // redirected pipe buffer would block before it can exit.
-                oProcess.WaitForExit();
+                // Both outputs are read while the process runs, the error output in the
+                // background, so a child that fills a redirected pipe is never blocked.
+                System.Threading.Tasks.Task<string> sErrorTask = oProcess.StandardError.ReadToEndAsync();
                 string sOutput = oProcess.StandardOutput.ReadToEnd();
-                string sError = oProcess.StandardError.ReadToEnd();
+                oProcess.WaitForExit();
+                string sError = sErrorTask.Result;
             }
         }
         public static void RunAndWait_old(String commandline, String args)
