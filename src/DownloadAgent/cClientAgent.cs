@@ -47,10 +47,10 @@ namespace CYVETO.DownloadAgent
             try {
                 frmProgress.InicializeDownload(100, true);
 
-                // Odstraneni chyby 12175 - certificate chain processing failed
+                // certifikat serveru se prijme jen bez chyb overeni
                 if (firstCycle) { 
                     ServicePointManager.CertificatePolicy = new CYVETOCertificatePolicy();
-                    ServicePointManager.ServerCertificateValidationCallback += delegate(object a, X509Certificate b, X509Chain e, SslPolicyErrors k) { return true; };
+                    ServicePointManager.ServerCertificateValidationCallback += delegate(object a, X509Certificate b, X509Chain e, SslPolicyErrors k) { return k == SslPolicyErrors.None; };
                 }
 
 
@@ -70,7 +70,7 @@ namespace CYVETO.DownloadAgent
                             // načtení "online" nastavení - pokud je spuštěno "online" - na vzdáleném PC (CITRIX ...)
                             this.Setting = cAgentSettings.NactiNastaveni(result.ProcessException, frmProgress);
 
-                            if (Utils.DownloadImmediately || !Setting.ZobrazovatDotaz) {
+                            if (Setting != null && (Utils.DownloadImmediately || !Setting.ZobrazovatDotaz)) {
                                 Setting.KlasickyKlient = false; // debug || no dialog
                             }
 
@@ -136,7 +136,9 @@ namespace CYVETO.DownloadAgent
                             }
                             else {
                                 // neúspěšné načtení "online" nastavení - pak načteme "offline" nastavení z dane konfigurace agenta
-                                nastavClientConfig(Setting.NeProxy, Setting.IsRobot);
+                                cAgentSettings offlineNastaveni = new cAgentSettings(frmProgress);
+                                offlineNastaveni.NactiSeZXmlFajlu();
+                                nastavClientConfig(offlineNastaveni.NeProxy, offlineNastaveni.IsRobot);
                             }
 
                             result.Continue = false;
@@ -643,6 +645,10 @@ namespace CYVETO.DownloadAgent
             ciloVyAdresar = Utils.CombinePath(Utils.GetLocalAppPath(), ciloVyAdresar);
             stahniZipovaciDll();
             DataTable seznamSouboru = clientServerProxy.VratSeznamPotrebnychSouboru();
+            if (seznamSouboru == null) {
+                // bez seznamu ze serveru se nic nemaže ani nestahuje a nastavení zůstává
+                return new stahniNoveVerzeResult() { OnDemandAllowed = Setting.StahovatKnihovnyNaVyzadani, ZIPAllowed = Setting.ZipovaniSouboruPovoleno };
+            }
             if (seznamSouboru != null && !Setting.StahovatPDBKnihovny) {
                 seznamSouboru.AsEnumerable().ToList().ForEach(delegate (DataRow dr) {
                     if (dr["file"].ToString().TrimEnd().ToLower().EndsWith(".pdb")) {
@@ -730,8 +736,8 @@ namespace CYVETO.DownloadAgent
 
                                 if (stahujSi) {
                                     pisDoProgresu("Soubor " + souborRelRealugly + " není aktuální - stahuje se nová verze" + (ZIP ? " [ZIP]." : "."), false);
-                                    fif = clientServerProxy.NavalSoubor(String.IsNullOrWhiteSpace(soubor["serverFileZIP"].ToString()) ? soubor["serverFile"].ToString() : soubor["serverFileZIP"].ToString());
-                                    int sizeUpacked = saveToDisk(souborCestaKMestnimu, fif.Buffer, fif.LastWriteTime, !String.IsNullOrWhiteSpace(soubor["serverFileZIP"].ToString()));
+                                    fif = clientServerProxy.NavalSoubor(ZIP ? soubor["serverFileZIP"].ToString() : soubor["serverFile"].ToString());
+                                    int sizeUpacked = saveToDisk(souborCestaKMestnimu, fif.Buffer, fif.LastWriteTime, ZIP);
                                     pocetStazenychSouboru++;
                                     KomprimovanaVelikost += fif.Buffer.Length;
                                     neKomprimovanaVelikost += sizeUpacked;
