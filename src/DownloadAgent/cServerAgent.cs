@@ -41,8 +41,9 @@ namespace CYVETO.DownloadAgent
 
             if (!File.Exists(rootPath + "\\" + jmenoConfigu) && rootPath.ToLower().IndexOf("\\bin") != -1)
             {
-                // The lowered path is kept, so later paths built from rootPath are all lower case.
-                rootPath = rootPath.ToLower().Replace("\\bin", "");
+                // Only the last \bin is cut out. The lowered path is kept, so later paths built
+                // from rootPath are all lower case.
+                rootPath = rootPath.ToLower().Remove(rootPath.ToLower().LastIndexOf("\\bin"), 4);
             }
 
             return rootPath;
@@ -73,13 +74,16 @@ namespace CYVETO.DownloadAgent
         /// </summary>
         public DataTable VratSeznamPotrebnychSouboru(string specialFolder, string verze)
         {
-            if (dtSeznamPotrebnychSouboru == null || specialFolder.Length > 0)
+            // The cache is read once into seznam, as a watcher event may clear the field at any time.
+            DataTable seznam = dtSeznamPotrebnychSouboru;
+            if (seznam == null || specialFolder.Length > 0)
             {
                 lock (dtSeznamPotrebnychSouboru_locker)
                 {
                     // Checked again inside the lock so two threads that both saw null do not both
                     // build the list.
-                    if (dtSeznamPotrebnychSouboru == null || specialFolder.Length > 0)
+                    seznam = dtSeznamPotrebnychSouboru;
+                    if (seznam == null || specialFolder.Length > 0)
                     {
                         string vzorovyFramework = "";
                         string vzorovyKrystal = "";
@@ -93,13 +97,13 @@ namespace CYVETO.DownloadAgent
                         // nactu adresar na serveru
                         string readedDirectory = Utils.CombinePath(getRootPath(), vzorovyAdresar);
 
-                        // Created only once and only for the sample folder, without
-                        // subdirectories, so changes in subfolders or in the framework and crystal
-                        // folders do not clear the cache.
+                        // Created only once and only for the sample folder with its
+                        // subdirectories, so changes in the framework and crystal folders do not
+                        // clear the cache.
                         if (fileSystemWatcher == null)
                         {
                             fileSystemWatcher = new FileSystemWatcher(readedDirectory);
-                            fileSystemWatcher.IncludeSubdirectories = false;
+                            fileSystemWatcher.IncludeSubdirectories = true;
                             fileSystemWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite;
 
                             fileSystemWatcher.Created += delegate(Object o, FileSystemEventArgs e)
@@ -276,12 +280,12 @@ namespace CYVETO.DownloadAgent
                         {
                             return table;
                         }
-                        dtSeznamPotrebnychSouboru = table;
+                        dtSeznamPotrebnychSouboru = seznam = table;
                     }
                 }
             }
 
-            return dtSeznamPotrebnychSouboru;
+            return seznam;
         }
 
         // vrati verzi pozadovaneho souboru
@@ -335,9 +339,9 @@ namespace CYVETO.DownloadAgent
                     }
                     else
                     {
-                        // Seconds are left out; 5 March 2024 14:07:09.250 with 1200 bytes gives
-                        // "5_3_2024__14_7_250_size_1200".
-                        fileInfo.HashVerze = lastTimeTouch.Day.ToString() + "_" + lastTimeTouch.Month.ToString() + "_" + lastTimeTouch.Year.ToString() + "__" + lastTimeTouch.Hour.ToString() + "_" + lastTimeTouch.Minute.ToString() + "_" + lastTimeTouch.Millisecond.ToString()
+                        // 5 March 2024 14:07:09.250 with 1200 bytes gives
+                        // "5_3_2024__14_7_9_250_size_1200".
+                        fileInfo.HashVerze = lastTimeTouch.Day.ToString() + "_" + lastTimeTouch.Month.ToString() + "_" + lastTimeTouch.Year.ToString() + "__" + lastTimeTouch.Hour.ToString() + "_" + lastTimeTouch.Minute.ToString() + "_" + lastTimeTouch.Second.ToString() + "_" + lastTimeTouch.Millisecond.ToString()
                            + "_size_" + fileLength;
                     }
 
@@ -461,10 +465,11 @@ namespace CYVETO.DownloadAgent
                 string fullPath = Path.GetFullPath(fileName);
 
                 // adresar frameworku muze mit za nazvem pripojenou verzi
-                if (!string.IsNullOrEmpty(adresarFrameworku) && fullPath.StartsWith(Path.GetFullPath(adresarFrameworku), StringComparison.OrdinalIgnoreCase))
+                if (!string.IsNullOrEmpty(adresarFrameworku) && fullPath.StartsWith(Path.GetFullPath(adresarFrameworku), StringComparison.OrdinalIgnoreCase)
+                    && fullPath.Substring(Path.GetFullPath(adresarFrameworku).Length).Split('\\')[0].All(c => char.IsDigit(c) || c == '.'))
                 {
-                    // Prefix match without a trailing separator on purpose, so versioned folders
-                    // such as Framework4.8 are also served.
+                    // After the folder name only a version made of digits and dots may follow, so
+                    // versioned folders such as Framework4.8 are served, but no sibling folder.
                     return true;
                 }
 
@@ -511,11 +516,11 @@ namespace CYVETO.DownloadAgent
                                             ref int zipFilesFromSizeKB,
                                             ref Dictionary<String, essentialAppFilesItem> essentialAppFiles)
         {
-            // Defaults used for elements missing from the config; configured values are made
-            // absolute against the root path.
-            vzorovyFramework = "Framework";
-            vzorovyKrystal = "CRSetup";
-            vzorovyAdresar = "DllClient";
+            // Defaults used for elements missing from the config; they and the configured values
+            // are made absolute against the root path.
+            vzorovyFramework = Utils.CombinePath(getRootPath(), "Framework");
+            vzorovyKrystal = Utils.CombinePath(getRootPath(), "CRSetup");
+            vzorovyAdresar = Utils.CombinePath(getRootPath(), "DllClient");
             essentialAppFiles = null;
             zipFilesFromSizeKB = 50;
             allowOnDemandDownloading = true;
