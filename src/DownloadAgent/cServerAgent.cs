@@ -673,7 +673,7 @@ namespace CYVETO.DownloadAgent
                 {
                     // Each child element of the first zmenyNaKlienta becomes a name and value row
                     // for the client.
-                    foreach (XmlNode node in zmenyNaKlientaNodeList[0].ChildNodes)
+                    foreach (XmlNode node in zmenyNaKlientaNodeList[0].ChildNodes.OfType<XmlElement>())
                     {
                         zaznam = table.NewRow();
                         zaznam["jmenoAttributu"] = node.Name;
@@ -690,7 +690,7 @@ namespace CYVETO.DownloadAgent
         // vytvori vzorovy config
         private void vytvorVzorovejConfig()
         {
-            string vzorovyFramwork = "Install\\NET_Framework4.0.30319\\dotnetfx.exe";
+            string vzorovyFramwork = "Install\\NET_Framework\\dotnetfx.exe";
             string vzorovyKrystal = "Install\\CrystalReports\\install.bat";
             string vzorovyAdr = "DllClient";
 
