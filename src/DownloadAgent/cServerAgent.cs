@@ -518,9 +518,10 @@ namespace CYVETO.DownloadAgent
         {
             // Defaults used for elements missing from the config; they and the configured values
             // are made absolute against the root path.
-            vzorovyFramework = Utils.CombinePath(getRootPath(), "Framework");
-            vzorovyKrystal = Utils.CombinePath(getRootPath(), "CRSetup");
-            vzorovyAdresar = Utils.CombinePath(getRootPath(), "DllClient");
+            string rootPath = getRootPath();
+            vzorovyFramework = Utils.CombinePath(rootPath, "Framework");
+            vzorovyKrystal = Utils.CombinePath(rootPath, "CRSetup");
+            vzorovyAdresar = Utils.CombinePath(rootPath, "DllClient");
             essentialAppFiles = null;
             zipFilesFromSizeKB = 50;
             allowOnDemandDownloading = true;
